@@ -1,0 +1,8 @@
+namespace LorraLor
+{
+    public struct Coords
+    {
+        public double x;
+        public double y;
+    }
+}
