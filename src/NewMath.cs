@@ -466,8 +466,12 @@ namespace LorraLor
             }
 
             // The final hit is the midpoint between the diagonal crossing and the centre of the
-            // bounding box of the four nodal points.
+            // bounding box of the four nodal points. When no pairing crosses, the centre is taken.
             Coords c_temp = this.EstimatePoint(this.nodal_point_revision[0],this.nodal_point_revision[1],this.nodal_point_revision[2],this.nodal_point_revision[3]);
+            if (this._temp_hit.x == -1 && this._temp_hit.y == -1)
+            {
+                this._temp_hit = c_temp;
+            }
             this._temp_hit_3 = this.EstimatePoint(this._temp_hit,this._temp_hit, c_temp, c_temp);
             // Dividing mm by mm-per-pixel gives pixels. For example, 500 mm at 0.5 mm/pixel gives
             // 1000 px.

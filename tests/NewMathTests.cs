@@ -62,6 +62,11 @@ namespace LorraLor.Tests
             Assert.Equal(150, math._temp_hit_3.y, 0.5);
             Assert.Equal(math._temp_hit_3.x * PixelPerMmX, math.convert_point.x, 9);
             Assert.Equal(math._temp_hit_3.y * PixelPerMmY, math.convert_point.y, 9);
+
+            // Readings some 5 mm off for a touch at (20, 281) leave the four crossings concave, so
+            // neither the diagonals nor the sides cross.
+            math.FiguresStart(392, 828, 2192, 2105);
+            Assert.Equal(281, math._temp_hit_3.y, 10.0);
         }
 
         [Fact]
