@@ -8,12 +8,12 @@ namespace LorraLor
         public double y;
         public double r;
         public double tick;
-        public SensorPoint(double p1, double p2, double p3, double p4)
+        public SensorPoint(double x, double y, double r, double tick)
         {
-            this.x = p1;
-            this.y = p2;
-            this.r = p3;
-            this.tick = p4;
+            this.x = x;
+            this.y = y;
+            this.r = r;
+            this.tick = tick;
         }
     }
     public class NewMath
@@ -25,7 +25,7 @@ namespace LorraLor
         double[] point_distance = new double[4];
         public Coords _monitor_size_mm;
         Coords _monitor_size_pixel, _monitor_offset_mm, _const_mm2pixel, _const_pixel2mm;
-        Coords _monitor_conter_pos, _sensor_size_mm;
+        Coords _monitor_center_pos, _sensor_size_mm;
         public double radius_offset_min { get; private set; }
         Coords _target, _temp_hit;
         public Coords _temp_hit_3;
@@ -49,35 +49,35 @@ namespace LorraLor
         public void SetSetting(JsonObject jsonData)
         {
             this._setcheck = true;
-            JsonObjectCollection jsCollectionDate = (JsonObjectCollection)jsonData;
+            JsonObjectCollection jsCollectionData = (JsonObjectCollection)jsonData;
 
             _dBcvs[0] = 346;
             _dBcvs[1] = 346;
             _dBcvs[2] = 346;
             _dBcvs[3] = 346;
 
-            this._v = Double.Parse(jsCollectionDate["v"].GetValue().ToString());
-            this._sp = Double.Parse(jsCollectionDate["sp"].GetValue().ToString());
-            this.type = int.Parse(jsCollectionDate["type"].GetValue().ToString());
-            JsonArrayCollection Day = (JsonArrayCollection)jsCollectionDate["m_mm"];
-            this._monitor_size_mm.x = Double.Parse(Day[0].GetValue().ToString());
-            this._monitor_size_mm.y = Double.Parse(Day[1].GetValue().ToString());
+            this._v = Double.Parse(jsCollectionData["v"].GetValue().ToString());
+            this._sp = Double.Parse(jsCollectionData["sp"].GetValue().ToString());
+            this.type = int.Parse(jsCollectionData["type"].GetValue().ToString());
+            JsonArrayCollection jsArrayData = (JsonArrayCollection)jsCollectionData["m_mm"];
+            this._monitor_size_mm.x = Double.Parse(jsArrayData[0].GetValue().ToString());
+            this._monitor_size_mm.y = Double.Parse(jsArrayData[1].GetValue().ToString());
 
-            Day = (JsonArrayCollection)jsCollectionDate["s_mm"];
-            this._sensor_size_mm.x = Double.Parse(Day[0].GetValue().ToString());
-            this._sensor_size_mm.y = Double.Parse(Day[1].GetValue().ToString());
+            jsArrayData = (JsonArrayCollection)jsCollectionData["s_mm"];
+            this._sensor_size_mm.x = Double.Parse(jsArrayData[0].GetValue().ToString());
+            this._sensor_size_mm.y = Double.Parse(jsArrayData[1].GetValue().ToString());
 
-            Day = (JsonArrayCollection)jsCollectionDate["o_mm"];
-            this._monitor_offset_mm.x = Double.Parse(Day[0].GetValue().ToString());
-            this._monitor_offset_mm.y = Double.Parse(Day[1].GetValue().ToString());
+            jsArrayData = (JsonArrayCollection)jsCollectionData["o_mm"];
+            this._monitor_offset_mm.x = Double.Parse(jsArrayData[0].GetValue().ToString());
+            this._monitor_offset_mm.y = Double.Parse(jsArrayData[1].GetValue().ToString());
 
-            Day = (JsonArrayCollection)jsCollectionDate["m_p"];
-            this._monitor_size_pixel.x = Double.Parse(Day[0].GetValue().ToString());
-            this._monitor_size_pixel.y = Double.Parse(Day[1].GetValue().ToString());
+            jsArrayData = (JsonArrayCollection)jsCollectionData["m_p"];
+            this._monitor_size_pixel.x = Double.Parse(jsArrayData[0].GetValue().ToString());
+            this._monitor_size_pixel.y = Double.Parse(jsArrayData[1].GetValue().ToString());
 
-            Day = (JsonArrayCollection)jsCollectionDate["m_ctp"];
-            this._monitor_conter_pos.x = Double.Parse(Day[0].GetValue().ToString());
-            this._monitor_conter_pos.y = Double.Parse(Day[1].GetValue().ToString());
+            jsArrayData = (JsonArrayCollection)jsCollectionData["m_ctp"];
+            this._monitor_center_pos.x = Double.Parse(jsArrayData[0].GetValue().ToString());
+            this._monitor_center_pos.y = Double.Parse(jsArrayData[1].GetValue().ToString());
 
 
 
@@ -93,11 +93,11 @@ namespace LorraLor
             this.convert_offset.x = this._monitor_offset_mm.x / this._const_pixel2mm.x;
             this.convert_offset.y = this._monitor_offset_mm.y / this._const_pixel2mm.y;
 
-            Day = (JsonArrayCollection)jsCollectionDate["s_ofs"];
-            this._s1_v = Double.Parse(Day[0].GetValue().ToString());
-            this._s2_v = Double.Parse(Day[1].GetValue().ToString());
-            this._s3_v = Double.Parse(Day[2].GetValue().ToString());
-            this._s4_v = Double.Parse(Day[3].GetValue().ToString());
+            jsArrayData = (JsonArrayCollection)jsCollectionData["s_ofs"];
+            this._s1_v = Double.Parse(jsArrayData[0].GetValue().ToString());
+            this._s2_v = Double.Parse(jsArrayData[1].GetValue().ToString());
+            this._s3_v = Double.Parse(jsArrayData[2].GetValue().ToString());
+            this._s4_v = Double.Parse(jsArrayData[3].GetValue().ToString());
             DataInit(this._sensor_size_mm);
         }
 
@@ -390,9 +390,9 @@ namespace LorraLor
             double tp = 0;
             double s = 0, z = 0;
             int cnt = 0;
-            bool look = true;
+            bool loop = true;
             s = this.radius_offset;
-            while (look == true)
+            while (loop == true)
             {
                 if (this.point_distance[0] < this.point_distance[1])
                 {
@@ -438,12 +438,12 @@ namespace LorraLor
                     this.InternalPointsDistance(this.nodal_point_revision);
                     if (cnt >= 50)
                     {
-                        look = false;
+                        loop = false;
                     }
                 }
                 else
                 {
-                    look = false;
+                    loop = false;
                     // nodal_point_revision is only filled inside the loop, so with no iterations
                     // it must be computed here from the starting offset.
                     if (cnt == 0)
@@ -499,7 +499,7 @@ namespace LorraLor
             this._data[3] = s4;
         }
 
-        private void SensorRevistion()
+        private void SensorRevision()
         {
             double x1, x2, x3, x4;
             double x = this._sensor[0].r;
