@@ -423,7 +423,7 @@ namespace LorraLor
                     }
                     else if (tp > 2)
                     {
-                        z = 1; ;
+                        z = 1;
                     }
                     else if (tp > 1)
                     {
@@ -809,16 +809,12 @@ namespace LorraLor
 
         double BackCalculationShort(double d)
         {
-            double dBcvs;
-            dBcvs = (0.0064 * d - 2.2350) * d + 568.93;
-            return dBcvs;
+            return (0.0064 * d - 2.2350) * d + 568.93;
         }
 
         double BackCalculationLong(double d)
         {
-            double dBcvs;
-            dBcvs = ((-0.0000007 * d + 0.0010) * d - 0.4675) * d + 436;
-            return dBcvs;
+            return ((-0.0000007 * d + 0.0010) * d - 0.4675) * d + 436;
         }
 
         /// <summary>
@@ -827,15 +823,12 @@ namespace LorraLor
         /// </summary>
         double NewSoundSpeedCheckTestCode(double d)
         {
-            double dBcvs;
-            dBcvs = 334.63 * Math.Pow(d, 0.0054);
-            return dBcvs;
+            return 334.63 * Math.Pow(d, 0.0054);
         }
 
         double NewSoundSpeedTempCheckTestCode(double d)
         {
-            double dBcvs = 273.77 * Math.Pow(d, 0.0815);
-            return dBcvs;
+            return 273.77 * Math.Pow(d, 0.0815);
         }
 
         /// <summary>
